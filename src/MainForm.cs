@@ -190,8 +190,8 @@ namespace SupportPanel
             this.m2web.Password = password;
             Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
             this.m2web.LoadEwons();
-            // Only devices reachable through the M2Web server are listed. Items are appended, so
-            // signing in again adds them a second time.
+            // Only devices reachable through the M2Web server are listed.
+            this.comboboxEwons.Items.Clear();
             this.comboboxEwons.Items.AddRange(this.m2web.Ewons.Where<Ewon>(ewon => ewon.Status == EwonStatus.ConnectedM2WebServer).ToArray<Ewon>());
             Cursor.Current = System.Windows.Forms.Cursors.Default;
         }
