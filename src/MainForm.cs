@@ -273,10 +273,18 @@ namespace SupportPanel
             {
                 return;
             }
-            bool boolValue = this.theEwon.ReadTag("auto").BoolValue;
-            // Mode is switched by pulsing a separate command tag rather than writing "auto": in
-            // Auto it sets bt_Manu, otherwise bt_Auto.
-            this.theEwon.WriteTag(boolValue ? "bt_Manu" : "bt_Auto", true);
+            try
+            {
+                bool boolValue = this.theEwon.ReadTag("auto").BoolValue;
+                // Mode is switched by pulsing a separate command tag rather than writing "auto": in
+                // Auto it sets bt_Manu, otherwise bt_Auto.
+                this.theEwon.WriteTag(boolValue ? "bt_Manu" : "bt_Auto", true);
+            }
+            catch (Exception exception)
+            {
+                this.labelTags.Text = "Failed to toggle the mode:\n\n" + exception.Message;
+                return;
+            }
             // Gives the device time to apply the write before reading back; this blocks the UI
             // thread for half a second.
             Thread.Sleep(500);
@@ -289,9 +297,17 @@ namespace SupportPanel
             {
                 return;
             }
-            bool boolValue = this.theEwon.ReadTag("a15_led1").BoolValue;
-            // Unlike the mode, the lamp tag is written directly with its inverted current value.
-            this.theEwon.WriteTag("a15_led1", !boolValue);
+            try
+            {
+                bool boolValue = this.theEwon.ReadTag("a15_led1").BoolValue;
+                // Unlike the mode, the lamp tag is written directly with its inverted current value.
+                this.theEwon.WriteTag("a15_led1", !boolValue);
+            }
+            catch (Exception exception)
+            {
+                this.labelTags.Text = "Failed to toggle the light:\n\n" + exception.Message;
+                return;
+            }
             Thread.Sleep(500);
             this.UpdateDashboard();
         }

@@ -110,24 +110,30 @@ namespace SupportPanel.Tests
         [Fact]
         public void ToggleAutoModeSwitchesManualToAutoAndBack()
         {
-            using (StartStandIn())
+            using (HttpListener server = StartStandIn())
             using (MainForm form = Chosen())
             {
                 Find<Button>(form, "buttonToggleMode").PerformClick();
                 Assert.Equal("Mode = Auto", Text(form, "labelAutoMode"));
                 Find<Button>(form, "buttonToggleMode").PerformClick();
                 Assert.Equal("Mode = Manual", Text(form, "labelAutoMode"));
+                server.Stop();
+                Find<Button>(form, "buttonToggleMode").PerformClick();
+                Assert.StartsWith("Failed to toggle the mode", Text(form, "labelTags"));
             }
         }
 
         [Fact]
         public void ToggleLightSwitchesOffToOn()
         {
-            using (StartStandIn())
+            using (HttpListener server = StartStandIn())
             using (MainForm form = Chosen())
             {
                 Find<Button>(form, "buttonLight").PerformClick();
                 Assert.Equal("Light = ON", Text(form, "labelLight"));
+                server.Stop();
+                Find<Button>(form, "buttonLight").PerformClick();
+                Assert.StartsWith("Failed to toggle the light", Text(form, "labelTags"));
             }
         }
 
