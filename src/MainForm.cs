@@ -275,10 +275,10 @@ namespace SupportPanel
             }
             try
             {
-                bool boolValue = this.theEwon.ReadTag("auto").BoolValue;
+                bool autoMode = this.theEwon.ReadTag("auto").BoolValue;
                 // Mode is switched by pulsing a separate command tag rather than writing "auto": in
                 // Auto it sets bt_Manu, otherwise bt_Auto.
-                this.theEwon.WriteTag(boolValue ? "bt_Manu" : "bt_Auto", true);
+                this.theEwon.WriteTag(autoMode ? "bt_Manu" : "bt_Auto", true);
             }
             catch (Exception exception)
             {
@@ -299,9 +299,9 @@ namespace SupportPanel
             }
             try
             {
-                bool boolValue = this.theEwon.ReadTag("a15_led1").BoolValue;
+                bool lightOn = this.theEwon.ReadTag("a15_led1").BoolValue;
                 // Unlike the mode, the lamp tag is written directly with its inverted current value.
-                this.theEwon.WriteTag("a15_led1", !boolValue);
+                this.theEwon.WriteTag("a15_led1", !lightOn);
             }
             catch (Exception exception)
             {
